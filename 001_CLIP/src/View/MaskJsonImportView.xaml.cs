@@ -1,0 +1,18 @@
+using System.Windows.Controls;
+
+namespace CLIP.View
+{
+    /// <summary>
+    /// MaskJsonImportView.xaml에 대한 상호 작용 논리
+    /// </summary>
+    public partial class MaskJsonImportView : UserControl
+    {
+        /// <summary>
+        /// InitializeComponent loads the XAML, which declares only an empty grid named Grid.
+        /// </summary>
+        public MaskJsonImportView()
+        {
+            InitializeComponent();
+        }
+    }
+}
