@@ -64,22 +64,22 @@ namespace CLIP
                 InitProperties();
                 switch (s.Element?.Type)
                 {
-                    case ViDi2.ToolType.FindCircle:
-                    case ViDi2.ToolType.FindEdges:
-                    case ViDi2.ToolType.FindPoint:
+                    case ViDi2.ToolType.ColorExtractor:
+                    case ViDi2.ToolType.Detector:
+                    case ViDi2.ToolType.Reader:
                         GreenExportViewModel.SelectedPath = tempPath;
                         DataContext = GreenExportViewModel;
                         cbLabel.Visibility = Visibility.Visible;
                         break;
-                    case ViDi2.ToolType.GeometricMatching:
                     case ViDi2.ToolType.Locator:
-                    case ViDi2.ToolType.SpotFinder:
+                    case ViDi2.ToolType.Measurer:
+                    case ViDi2.ToolType.Segmenter:
                         RedExportViewModel.SelectedPath = tempPath;
                         DataContext = RedExportViewModel;
                         cbLabel.Visibility = Visibility.Visible;
                         break;
-                    case ViDi2.ToolType.LabelAnalyzer:
-                    case ViDi2.ToolType.AkazeLocator:
+                    case ViDi2.ToolType.Classifier:
+                    case ViDi2.ToolType.Root:
                         BlueExportViewModel.SelectedPath = tempPath;
                         DataContext = BlueExportViewModel;
                         // The label checkbox is hidden for these tools.

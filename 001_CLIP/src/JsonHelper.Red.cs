@@ -236,12 +236,8 @@ namespace CLIP
                         // an IImage from a stream.
                         using (MemoryStream imageStream = new MemoryStream(CLIPLib.CLIPLib.ImageToByteArray(bitmapLabel)))
                         {
-                            // The image is disposed when this block ends, after it has been stored
-                            // in the dictionary.
-                            using (var image = ServiceLocator.Instance.GetNewInstance<ViDi2.Training.UI.IImageFactory>().Create(imageStream))
-                            {
-                                defects.Add(defectName, image);
-                            }
+                            // The image is handed on in the dictionary, so it is not disposed here.
+                            defects.Add(defectName, ServiceLocator.Instance.GetNewInstance<ViDi2.Training.UI.IImageFactory>().Create(imageStream));
                         }
                     }
                 }
@@ -308,10 +304,7 @@ namespace CLIP
                     }
                     using (MemoryStream imageStream = new MemoryStream(CLIPLib.CLIPLib.ImageToByteArray(bitmapLabel)))
                     {
-                        using (var image = ServiceLocator.Instance.GetNewInstance<ViDi2.Training.UI.IImageFactory>().Create(imageStream))
-                        {
-                            defects.Add(defalutDefectName, image);
-                        }
+                        defects.Add(defalutDefectName, ServiceLocator.Instance.GetNewInstance<ViDi2.Training.UI.IImageFactory>().Create(imageStream));
                     }
                 }
                 return defects;

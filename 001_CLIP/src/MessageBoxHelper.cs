@@ -67,21 +67,21 @@ namespace CLIP
         /// <returns></returns>
         public MessageBoxResult ShowErrorBoxForExclusiveImport(ToolType toolType, bool isExclusive = false)
         {
-            // Result rules: all three Find tools show the exclusive warning when isExclusive is
-            // set. When it is not, FindCircle returns OK while FindEdges and FindPoint fall
+            // Result rules: all three green tools show the exclusive warning when isExclusive is
+            // set. When it is not, ColorExtractor returns OK while Detector and Reader fall
             // through to No. Every other tool returns No without showing anything.
             switch (toolType)
             {
-                case ToolType.FindCircle:
+                case ToolType.ColorExtractor:
                     if (isExclusive)
                         return ServiceLocator.Instance.GetExistingInstance<IMessageBoxHelper>().ShowWarningBox(Properties.Resources.Warning_Message_Import_Multiple_Label_Focused_Exclusive, false);
                     else
                         return MessageBoxResult.OK;
-                case ToolType.FindEdges:
+                case ToolType.Detector:
                     if (isExclusive)
                         return ServiceLocator.Instance.GetExistingInstance<IMessageBoxHelper>().ShowWarningBox(Properties.Resources.Warning_Message_Import_Multiple_Label_Focused_Exclusive, false);
                     break;
-                case ToolType.FindPoint:
+                case ToolType.Reader:
                     if (isExclusive)
                         return ServiceLocator.Instance.GetExistingInstance<IMessageBoxHelper>().ShowWarningBox(Properties.Resources.Warning_Message_Import_Multiple_Label_Focused_Exclusive, false);
                     break;

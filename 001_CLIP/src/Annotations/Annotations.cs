@@ -1,6 +1,30 @@
 // ReSharper disable once CheckNamespace
 namespace CLIP.Annotations
 {
+  /// <summary>
+  /// Indicates that the value of the marked element can never be null.
+  /// </summary>
+  [System.AttributeUsage(
+    System.AttributeTargets.Method | System.AttributeTargets.Parameter | System.AttributeTargets.Property |
+    System.AttributeTargets.Delegate | System.AttributeTargets.Field | System.AttributeTargets.Event |
+    System.AttributeTargets.Class | System.AttributeTargets.Interface | System.AttributeTargets.GenericParameter)]
+  public sealed class NotNullAttribute : System.Attribute { }
+
+  /// <summary>
+  /// Indicates that the value of the marked element could be null sometimes.
+  /// </summary>
+  [System.AttributeUsage(
+    System.AttributeTargets.Method | System.AttributeTargets.Parameter | System.AttributeTargets.Property |
+    System.AttributeTargets.Delegate | System.AttributeTargets.Field | System.AttributeTargets.Event |
+    System.AttributeTargets.Class | System.AttributeTargets.Interface | System.AttributeTargets.GenericParameter)]
+  public sealed class CanBeNullAttribute : System.Attribute { }
+
+  /// <summary>
+  /// Marks a method that raises INotifyPropertyChanged.PropertyChanged for the property it is given.
+  /// </summary>
+  [System.AttributeUsage(System.AttributeTargets.Method)]
+  public sealed class NotifyPropertyChangedInvocatorAttribute : System.Attribute { }
+
   [System.AttributeUsage(System.AttributeTargets.Class)]
   public sealed class XamlItemsControlAttribute : System.Attribute { }
 

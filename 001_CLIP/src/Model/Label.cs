@@ -6,8 +6,13 @@ namespace CLIP.Model
     /// <summary>
     /// One shape label read from the Labels array of an annotation file.
     /// </summary>
-    internal class Label
+    public class Label
     {
+        public Label()
+        {
+            Points = new List<Point>();
+        }
+
         /// <summary>
         /// 分類結果
         /// </summary>

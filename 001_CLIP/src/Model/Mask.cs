@@ -1,41 +1,31 @@
+using System.Collections.Generic;
+using System.Windows;
+
 namespace CLIP.Model
 {
-    using System.Collections.Generic;
-    using System.Windows;
-
     /// <summary>
-    /// A shape given by its points and thickness, tagged with a class value.
-    /// </summary>
-    public class Label
-    {
-        public ulong Class { get; set; }
-
-        public string Shape { get; set; }
-
-        public double Thickness { get; set; }
-
-        public List<Point> Points { get; set; }
-
-        public Label()
-        {
-            Points = new List<Point>();
-        }
-    }
-
-    /// <summary>
-    /// Holds the same shape data as Label, without a class.
+    /// One mask shape; like Label, but without a class.
     /// </summary>
     public class Mask
     {
-        public string Shape { get; set; }
-
-        public double Thickness { get; set; }
-
-        public List<Point> Points { get; set; }
-
         public Mask()
         {
             Points = new List<Point>();
         }
+
+        /// <summary>
+        /// 形狀種類
+        /// </summary>
+        public string Shape { get; set; }
+
+        /// <summary>
+        /// 線條粗細
+        /// </summary>
+        public double Thickness { get; set; }
+
+        /// <summary>
+        /// 點座標
+        /// </summary>
+        public List<Point> Points { get; set; }
     }
 }

@@ -204,7 +204,7 @@ namespace CLIP.View
                     if (_greenImportViewModel.ConflictViews.Any(x => x.SelectedLabel == null))
                     {
                         if (ServiceLocator.Instance.GetExistingInstance<IMessageBoxHelper>()
-                                .ShowWarningBox(Resources.Warning_Message_CheckConflictDialog_Apply_Pop_Up,
+                                .ShowWarningBox(Properties.Resources.Warning_Message_CheckConflictDialog_Apply_Pop_Up,
                                     true) ==
                             MessageBoxResult.OK)
                         {

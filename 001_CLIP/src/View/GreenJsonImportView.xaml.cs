@@ -8,7 +8,7 @@ namespace CLIP.View
     public partial class GreenJsonImportView : UserControl
     {
         /// <summary>
-        /// InitializeComponent loads the XAML, which declares only an empty grid named Grid.
+        /// InitializeComponent loads the XAML: a grid named Grid with the selected files.
         /// </summary>
         public GreenJsonImportView()
         {

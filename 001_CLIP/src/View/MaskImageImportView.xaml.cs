@@ -8,7 +8,7 @@ namespace CLIP.View
     public partial class MaskImageImportView : UserControl
     {
         /// <summary>
-        /// InitializeComponent loads the XAML, which declares only an empty grid named Grid.
+        /// InitializeComponent loads the XAML: the background pixel box and the selected files.
         /// </summary>
         public MaskImageImportView()
         {

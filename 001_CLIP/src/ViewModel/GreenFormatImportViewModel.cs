@@ -4,13 +4,10 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 
-using Pattern2 = CLIPLib.Data.Pattern2;
-
 using GreenLabel = CLIPLib.Format.GreenLabelFormat;
 using ViewKey = ViDi2.Training.ViewKey;
 using SortedViewKey = ViDi2.Training.SortedViewKey;
 using ViDiLogger = ViDi2.Logging.ViDiLogManager;
-using Label = ViDi2.Label;
 using FrameKey = ViDi2.FrameKey;
 using Utilities_UI = ViDi2.Training.UI.Utilities;
 using IToolDatabase = ViDi2.Training.IToolDatabase;

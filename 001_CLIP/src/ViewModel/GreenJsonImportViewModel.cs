@@ -7,7 +7,6 @@ using System.Threading;
 using ViewKey = ViDi2.Training.ViewKey;
 using SortedViewKey = ViDi2.Training.SortedViewKey;
 using ViDiLogger = ViDi2.Logging.ViDiLogManager;
-using Label = ViDi2.Label;
 using FrameKey = ViDi2.FrameKey;
 using Utilities_UI = ViDi2.Training.UI.Utilities;
 using IToolDatabase = ViDi2.Training.IToolDatabase;

@@ -8,6 +8,7 @@ using ViDi2;
 using ViDi2.Common.Utilities;
 using ViDi2.Logging;
 using ViDi2.Training;
+using ViDi2.Training.UI;
 using ViDi2.Training.UI.ViewModels;
 using ViDi2.UI;
 using System.Threading;
@@ -19,7 +20,6 @@ using Newtonsoft.Json;
 using System.Drawing;
 using Newtonsoft.Json.Linq;
 using CLIPLib.Format;
-using CLIP.ImageProcessing;
 
 namespace CLIP.ViewModel
 {
@@ -298,13 +298,9 @@ namespace CLIP.ViewModel
 
         private IImage MaskToIImage(int width, int height, List<Mask> masks)
         {
-            // The image is created and disposed inside the using blocks, and the disposed instance
-            // is what gets returned to the caller.
-            IImage maskImg = null;
+            // The image is handed on to the caller, so it is not disposed here.
             using (var mem = new MemoryStream(CLIPLib.CLIPLib.ImageToByteArray(JsonHelper.Mask.GetMaskImage(width, height, masks))))
-            using (var newImage = ServiceLocator.Instance.GetNewInstance<IImageFactory>().Create(mem))
-                maskImg = newImage;
-            return maskImg;
+                return ServiceLocator.Instance.GetNewInstance<IImageFactory>().Create(mem);
         }
 
         protected override bool CheckIsValidFile(string jsonPath)
@@ -373,7 +369,7 @@ namespace CLIP.ViewModel
                 // view's existing mask is left as it is.
                 var (buffer, labelCount) = CLIPLib.CLIPLib.GetLabelBuffer(bitmap, BackGroundPixel);
                 if(labelCount != 0)
-                    Database.SetViewMask(viewKey.ToFilterString(), new RawImage(bitmap.Width, bitmap.Height, 1, ImageChannelDepth.Depth8, buffer, bitmap.Width));
+                    Database.SetViewMask(viewKey.ToFilterString(), new RawImage(bitmap.Width, bitmap.Height, 1, ImageChannelDepth.Depth_8, buffer, bitmap.Width));
             }
         }
         protected override bool OpenFileCheckAndApplyMaskToDatabase(

@@ -12,7 +12,6 @@ namespace CLIP.ViewModel
     using System.Windows.Input;
     using System.Windows.Media.Imaging;
     using CLIP.Annotations;
-    using CLIP.Exceptions;
     using CLIP.Interfaces;
     using CLIP.Model;
     using ViDi2;
