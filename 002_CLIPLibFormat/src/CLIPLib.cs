@@ -9,8 +9,6 @@ using System.Runtime.Serialization.Formatters.Binary;
 using System.Security.Cryptography;
 using CLIPLib.Format;
 using Google.Protobuf;
-using ViDi2;
-using ViDi2.Training;
 
 namespace CLIPLib
 {
@@ -135,19 +133,6 @@ namespace CLIPLib
             var buffer = Marshal.AllocHGlobal(levels.Length);
             Marshal.Copy(levels.Select(x => isLabel(x) ? (byte)255 : (byte)0).ToArray(), 0, buffer, levels.Length);
             return buffer;
-        }
-
-        /// <summary>
-        /// The file name a format takes from its view: sample name without extension, frame and view index.
-        /// </summary>
-        internal static string FileNameOf(ViewKey viewKey)
-        {
-            return string.Format("{0}_{1}_{2}", Path.GetFileNameWithoutExtension(viewKey.SampleName), viewKey.FrameIndex, viewKey.Index);
-        }
-
-        internal static double[] ToArray(Matrix matrix)
-        {
-            return new double[] { matrix.M11, matrix.M12, matrix.M21, matrix.M22, matrix.OffsetX, matrix.OffsetY };
         }
 
         internal static byte[] Serialize(object format)

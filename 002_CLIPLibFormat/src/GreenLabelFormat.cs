@@ -11,50 +11,17 @@ namespace CLIPLib.Format
     /// The label of a view of a green tool: its tags.
     /// </summary>
     [Serializable]
-    public class GreenLabelFormat
+    public class GreenLabelFormat : ViewFormat
     {
-        #region Properties
-        public string FileName { get; }
-        public string SampleName { get; }
-        public uint FrameIndex { get; }
-        public int ViewIndex { get; }
-
         /// <summary>
         /// Tags of the view; null when the view has none.
         /// </summary>
         public IReadOnlyCollection<string> Tags { get; }
 
-        public double[] PoseMatrix { get; }
-
-        public double[] RefPoseMatrix { get; }
-
-        /// <summary>
-        /// Width of the image.
-        /// </summary>
-        public int Width { get; }
-
-        /// <summary>
-        /// Height of the image.
-        /// </summary>
-        public int Height { get; }
-
-        #endregion
         public GreenLabelFormat(ViewKey viewKey, int width, int height, IReadOnlyCollection<string> tags, Matrix pose, Matrix refPose)
+            : base(viewKey, width, height, pose, refPose)
         {
-            FileName = CLIPLib.FileNameOf(viewKey);
-            SampleName = viewKey.SampleName;
-            FrameIndex = viewKey.FrameIndex;
-            ViewIndex = viewKey.Index;
-            Width = width;
-            Height = height;
             Tags = tags != null ? new ReadOnlyCollection<string>(tags.ToList()) : null;
-            PoseMatrix = CLIPLib.ToArray(pose);
-            RefPoseMatrix = CLIPLib.ToArray(refPose);
-        }
-
-        public byte[] ToBytes()
-        {
-            return CLIPLib.Serialize(this);
         }
 
         /// <summary>
