@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Linq;
 using System.Threading;
 using System.Windows;
 using System.Windows.Media.Imaging;
@@ -76,16 +75,6 @@ namespace CLIP.ViewModel
         public abstract bool CheckCanImport(IReadOnlyCollection<string> labelList);
 
         protected abstract bool IsContainMultipleTags(IReadOnlyCollection<string> labelList);
-
-        /// <summary>
-        /// Whether the comma-separated tag sets differ in either direction, in any order.
-        /// </summary>
-        protected virtual bool CheckConflict(string originLabel, string importedLabel)
-        {
-            var originTags = originLabel.Split(',');
-            var importedTags = importedLabel.Split(',');
-            return importedTags.Except(originTags).Any() || originTags.Except(importedTags).Any();
-        }
 
         protected abstract void ApplyLabelAndUpdateProgressControl(IProgressControl progressControl, CancellationToken token, List<string> items);
 

@@ -176,6 +176,16 @@ namespace CLIP.ViewModel
         }
 
         /// <summary>
+        /// Whether the comma-separated label sets differ in either direction, in any order.
+        /// </summary>
+        protected virtual bool CheckConflict(string originLabel, string importedLabel)
+        {
+            var originLabels = originLabel.Split(',');
+            var importedLabels = importedLabel.Split(',');
+            return importedLabels.Except(originLabels).Any() || originLabels.Except(importedLabels).Any();
+        }
+
+        /// <summary>
         /// Keeps the original or the imported label of a conflict.
         /// </summary>
         public void SetSelectedLabel(ConflictItem item, bool isOrigin = true)

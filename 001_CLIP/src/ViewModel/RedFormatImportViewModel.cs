@@ -153,16 +153,6 @@ namespace CLIP.ViewModel
         }
 
         /// <summary>
-        /// The label sets differ in either direction, in any order.
-        /// </summary>
-        protected override bool CheckConflict(string originLabel, string importedLabel)
-        {
-            var originLabels = originLabel.Split(',');
-            var importedLabels = importedLabel.Split(',');
-            return importedLabels.Except(originLabels).Any() || originLabels.Except(importedLabels).Any();
-        }
-
-        /// <summary>
         /// Reads the file again and applies the label selected for the conflict.
         /// </summary>
         protected override void ApplyLabelFromConflictItem(ConflictItem item)

@@ -85,8 +85,6 @@ namespace CLIP.ViewModel
 
         protected abstract void ApplyLabelFromConflictItem(ConflictItem item);
 
-        protected abstract bool CheckConflict(string originLabel, string importedLabel);
-
         protected abstract void ApplyLabelAndUpdateProgressControl(IProgressControl progressControl, CancellationToken token, List<string> items);
 
         public abstract bool OpenFileCheckAndApplyLabelToDatabase(string filePath, ref List<string> prevErrors, ref bool canceled);
