@@ -32,6 +32,8 @@ namespace CLIP
 				// Checking Image on load raises CLIP_OnChecked, which sets up the initial visible
 				// view and button bar context.
 				Image.IsChecked = true;
+				GalaSoft.MvvmLight.Messaging.Messenger.Default.Register<AddToStatusBarMessage>(this, "mask", m => context.MainWindow.StatusBar.Items?.Add(m.Element));
+				GalaSoft.MvvmLight.Messaging.Messenger.Default.Register<RemoveFromStatusBarMessage>(this, "mask", m => context.MainWindow.StatusBar.Items?.Remove(m.Element));
 			};
 
 			MaskImageImportViewModel = new MaskImageImportViewModel("Mask Images|*.png;*.PNG");

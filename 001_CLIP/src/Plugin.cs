@@ -70,6 +70,7 @@ namespace CLIP
 			(_importMaskPluginMenuItem?.Parent as MenuItem)?.Items.Remove(_importMaskPluginMenuItem);
 			(_exportPluginMenuItem?.Parent as MenuItem)?.Items.Remove(_exportPluginMenuItem);
 			GalaSoft.MvvmLight.Messaging.Messenger.Default.Unregister(_importLabelWindow);
+			GalaSoft.MvvmLight.Messaging.Messenger.Default.Unregister(_importMaskWindow);
 			GalaSoft.MvvmLight.Messaging.Messenger.Default.Unregister(_exportWindow);
 			// Balances the registration made at the start of Initialize.
 			ServiceLocator.Instance.Unregister<IMessageBoxHelper>();

@@ -78,7 +78,6 @@ namespace CLIP.ViewModel
         protected override void ApplyLabelAndUpdateProgressControl(IProgressControl progressControl, CancellationToken token, List<string> jsonFiles)
         {
             bool canceled = false;
-            var deferredActions = GetDeferrersForEntireStream();
             var prevErrors = new List<string>();
             int jsCount = 0;
 
@@ -130,6 +129,7 @@ namespace CLIP.ViewModel
                 }
             }
 
+            var deferredActions = GetDeferrersForEntireStream();
             ResetProgressControl(progressControl, _ImageLabelDict.Count);
             prevErrors.Clear();
             int ldImgKey = 0;

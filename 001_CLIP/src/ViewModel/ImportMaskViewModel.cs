@@ -14,7 +14,7 @@ namespace CLIP.ViewModel
     {
         protected ImportMaskViewModel(string fileFilter) : base(fileFilter)
         {
-            ImportClickCommand = new RelayCommand(() => ImportClick(ApplyMaskAndUpdateProgressControl));
+            ImportClickCommand = new RelayCommand(() => ImportClick(ApplyMaskAndUpdateProgressControl, "mask"));
             Messenger.Default.Register<ChangeToolMessage>(this, s =>
             {
                 _tool = s.Element;

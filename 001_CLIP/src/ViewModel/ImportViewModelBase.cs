@@ -228,9 +228,9 @@ namespace CLIP.ViewModel
         /// <summary>
         /// Runs the import loop over the selected files on a progress control in the host's status
         /// bar, then shows the files that matched no view and the conflicts. Without a tool it only
-        /// closes the window.
+        /// closes the window. The status bar messages go out under the given token.
         /// </summary>
-        protected void ImportClick(Action<IProgressControl, CancellationToken, List<string>> importAction)
+        protected void ImportClick(Action<IProgressControl, CancellationToken, List<string>> importAction, string token = "import")
         {
             if (_database == null)
             {
@@ -247,7 +247,7 @@ namespace CLIP.ViewModel
                     try
                     {
                         ServiceLocator.Instance.GetExistingInstance<IDispatcher>().InvokeAndBlock(
-                            () => { Messenger.Default.Send(new AddToStatusBarMessage(statusItem), "import"); });
+                            () => { Messenger.Default.Send(new AddToStatusBarMessage(statusItem), token); });
                         importAction(progressControl, token, items);
                     }
                     catch (Exception exception)
@@ -259,7 +259,7 @@ namespace CLIP.ViewModel
                         ServiceLocator.Instance.GetExistingInstance<IDispatcher>().Invoke(
                             () =>
                             {
-                                Messenger.Default.Send(new RemoveFromStatusBarMessage(statusItem), "import");
+                                Messenger.Default.Send(new RemoveFromStatusBarMessage(statusItem), token);
                                 if (NoMatches.Count > 0)
                                 {
                                     ShowDialog(new NoViewsNotifyDialog());

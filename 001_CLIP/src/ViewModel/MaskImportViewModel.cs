@@ -185,9 +185,7 @@ namespace CLIP.ViewModel
             // With no mask buffer, a blank bitmap of the declared size is written as the mask.
             if (maskFormat.MaskImageBuffer == null)
             {
-                // This write uses the key built from the file, not the key found by the lookup, so
-                // a match made only by file name still writes to the key built from the file.
-                using (var bitmap = new Bitmap(maskFormat.Width, maskFormat.Height)) Database.SetViewMask(viewKey.ToFilterString(), new FormsImage(bitmap));
+                using (var bitmap = new Bitmap(maskFormat.Width, maskFormat.Height)) Database.SetViewMask(sortedViewKey.ToFilterString(), new FormsImage(bitmap));
                 return;
             }
 

@@ -59,11 +59,11 @@ namespace CLIP.ViewModel
         protected ImageAttributes ImageAttributes { get; } = new ImageAttributes();
 
         /// <summary>
-        /// Applies every queued conflict with its selected label and empties the queue.
+        /// Applies the queued conflicts whose imported label was chosen and empties the queue.
         /// </summary>
         public void ApplyConflictItem()
         {
-            ConflictViews.ForEach(ApplyLabelFromConflictItem);
+            ConflictViews.FindAll(item => item.IsImportedSelected).ForEach(ApplyLabelFromConflictItem);
             ConflictViews.Clear();
         }
 
