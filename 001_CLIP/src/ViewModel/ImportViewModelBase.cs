@@ -230,7 +230,7 @@ namespace CLIP.ViewModel
         /// bar, then shows the files that matched no view and the conflicts. Without a tool it only
         /// closes the window. The status bar messages go out under the given token.
         /// </summary>
-        protected void ImportClick(Action<IProgressControl, CancellationToken, List<string>> importAction, string token = "import")
+        protected void ImportClick(Action<IProgressControl, CancellationToken, List<string>> importAction, string statusBarToken = "import")
         {
             if (_database == null)
             {
@@ -247,7 +247,7 @@ namespace CLIP.ViewModel
                     try
                     {
                         ServiceLocator.Instance.GetExistingInstance<IDispatcher>().InvokeAndBlock(
-                            () => { Messenger.Default.Send(new AddToStatusBarMessage(statusItem), token); });
+                            () => { Messenger.Default.Send(new AddToStatusBarMessage(statusItem), statusBarToken); });
                         importAction(progressControl, token, items);
                     }
                     catch (Exception exception)
@@ -259,7 +259,7 @@ namespace CLIP.ViewModel
                         ServiceLocator.Instance.GetExistingInstance<IDispatcher>().Invoke(
                             () =>
                             {
-                                Messenger.Default.Send(new RemoveFromStatusBarMessage(statusItem), token);
+                                Messenger.Default.Send(new RemoveFromStatusBarMessage(statusItem), statusBarToken);
                                 if (NoMatches.Count > 0)
                                 {
                                     ShowDialog(new NoViewsNotifyDialog());
