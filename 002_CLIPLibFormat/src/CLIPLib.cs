@@ -1,10 +1,12 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Security.Cryptography;
 using CLIPLib.Format;
@@ -148,7 +150,41 @@ namespace CLIPLib
         {
             using (var ms = new MemoryStream(item))
             {
-                return (T)new BinaryFormatter().Deserialize(ms);
+                return (T)new BinaryFormatter { Binder = FormatBinder }.Deserialize(ms);
+            }
+        }
+
+        /// <summary>
+        /// Lets the formatter create only the types that the label and mask formats hold.
+        /// </summary>
+        internal static readonly SerializationBinder FormatBinder = new AllowedTypesBinder();
+
+        private sealed class AllowedTypesBinder : SerializationBinder
+        {
+            private static readonly Type[] Generics = { typeof(List<>), typeof(Dictionary<,>), typeof(KeyValuePair<,>), typeof(ReadOnlyCollection<>) };
+
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                var type = Type.GetType(typeName + ", " + assemblyName);
+                if (type == null || !IsAllowed(type))
+                {
+                    throw new SerializationException("Unexpected type in the file: " + typeName);
+                }
+                return type;
+            }
+
+            private static bool IsAllowed(Type type)
+            {
+                if (type.IsArray)
+                {
+                    return IsAllowed(type.GetElementType());
+                }
+                if (type == EqualityComparer<string>.Default.GetType() || type == typeof(PointF) || type == typeof(string)
+                    || type.IsPrimitive || type.Assembly == typeof(CLIPLib).Assembly)
+                {
+                    return true;
+                }
+                return type.IsGenericType && Generics.Contains(type.GetGenericTypeDefinition()) && type.GetGenericArguments().All(IsAllowed);
             }
         }
 

@@ -88,7 +88,7 @@ namespace CLIPLib.Format
         public static RedLabelFormat Parse(byte[] item)
         {
             RedLabelFormat format;
-            BinaryFormatter bf = new BinaryFormatter();
+            BinaryFormatter bf = new BinaryFormatter { Binder = CLIPLib.FormatBinder };
             try
             {
                 using (MemoryStream ms = new MemoryStream(item))
@@ -113,8 +113,10 @@ namespace CLIPLib.Format
 
             Image image;
             using (var ms = new MemoryStream(RegionImageBuffers[key]))
+            using (var source = Image.FromStream(ms))
             {
-                image = Image.FromStream(ms);
+                // A copy, so that the image no longer needs the stream.
+                image = new Bitmap(source);
             }
 
             return new FormsImage((Bitmap)image);
@@ -148,7 +150,7 @@ namespace CLIPLib.Format
                 {
                     // outer
                     g.FillPolygon(
-                        new SolidBrush(Color.White),
+                        Brushes.White,
                         region.Outer.ToList().ConvertAll(x => { return new System.Drawing.PointF(x.X, x.Y); })
                         .ToArray()
                         );
@@ -156,7 +158,7 @@ namespace CLIPLib.Format
                     foreach (var innerRegion in region.Inner)
                     {
                         g.FillPolygon(
-                            new SolidBrush(Color.Black),
+                            Brushes.Black,
                             innerRegion.ToList().ConvertAll(x => { return new System.Drawing.PointF(x.X, x.Y); })
                             .ToArray()
                             );

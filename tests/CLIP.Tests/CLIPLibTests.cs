@@ -1,9 +1,12 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters.Binary;
 using CLIPLib.Format;
 using Google.Protobuf;
 using ViDi2;
@@ -61,6 +64,17 @@ namespace CLIP.Tests
                 Assert.Equal(Color.Black.ToArgb(), bitmap.GetPixel(4, 4).ToArgb());
                 Assert.Equal(0, bitmap.GetPixel(9, 11).A);
             }
+            Assert.Throws<SerializationException>(() => RedLabelFormat.Parse(OtherPayload()));
+        }
+
+        /// <summary>A payload that holds no label but some other object.</summary>
+        private static byte[] OtherPayload()
+        {
+            using (var ms = new MemoryStream())
+            {
+                new BinaryFormatter().Serialize(ms, new Hashtable { { "scratch", 1 } });
+                return ms.ToArray();
+            }
         }
 
         [Fact]
@@ -76,6 +90,7 @@ namespace CLIP.Tests
             Assert.Equal(new double[] { 1, 2, 3, 4, 5, 6 }, green.PoseMatrix);
             Assert.Equal(new double[6], green.RefPoseMatrix);
             Assert.Null(GreenLabelFormat.Parse(new GreenLabelFormat(Key, 1, 1, null, Pose, Pose).ToBytes()).Tags);
+            Assert.Throws<SerializationException>(() => GreenLabelFormat.Parse(OtherPayload()));
         }
 
         [Fact]
