@@ -74,7 +74,7 @@ namespace CLIP
                             Model.Mask mask = new Model.Mask()
                             {
                                 Shape = jObject["Shape"]?.ToString(),
-                                Thickness = double.Parse(jObject["StrokeThickness"]?.ToString() ?? string.Empty),
+                                Thickness = Convert.ToDouble((jObject["StrokeThickness"] as JValue)?.Value ?? string.Empty, System.Globalization.CultureInfo.InvariantCulture),
                                 Points = jObject["Points"]?.ToObject<List<System.Windows.Point>>(),
                             };
                             masks.Add(mask);
@@ -96,7 +96,7 @@ namespace CLIP
                 Bitmap bitmapMask = new Bitmap(width, height);
                 using (var graphics = Graphics.FromImage(bitmapMask))
                 {
-                    graphics.FillRectangle(new SolidBrush(Color.Black), 0, 0, width, height);
+                    graphics.FillRectangle(Brushes.Black, 0, 0, width, height);
                     foreach (Model.Mask mask in masks)
                     {
                         // Points must be non-null or ConvertAll throws before the empty check
@@ -117,7 +117,7 @@ namespace CLIP
                                     var rectangleLocation = new System.Drawing.Point(Math.Min(points[0].X, points[1].X), Math.Min(points[0].Y, points[1].Y));
                                     var rectangleSize = new System.Drawing.Size(Math.Abs(points[0].X - points[1].X), Math.Abs(points[0].Y - points[1].Y));
                                     Rectangle filledRectangle = new Rectangle(rectangleLocation, rectangleSize);
-                                    graphics.FillRectangle(new SolidBrush(Color.White), filledRectangle);
+                                    graphics.FillRectangle(Brushes.White, filledRectangle);
                                     break;
                                 }
                             case "ellipse":
@@ -125,18 +125,18 @@ namespace CLIP
                                     var rectangleLocation = new System.Drawing.Point(Math.Min(points[0].X, points[1].X), Math.Min(points[0].Y, points[1].Y));
                                     var rectangleSize = new System.Drawing.Size(Math.Abs(points[0].X - points[1].X), Math.Abs(points[0].Y - points[1].Y));
                                     Rectangle filledRectangle = new Rectangle(rectangleLocation, rectangleSize);
-                                    graphics.FillEllipse(new SolidBrush(Color.White), filledRectangle);
+                                    graphics.FillEllipse(Brushes.White, filledRectangle);
                                     break;
                                 }
                             case "polygon":
-                                graphics.FillPolygon(new SolidBrush(Color.White), points);
+                                graphics.FillPolygon(Brushes.White, points);
                                 break;
                             case "line":
-                                graphics.DrawLine(new Pen(Color.White, (float)mask.Thickness), points[0], points[1]);
+                                using (var pen = new Pen(Color.White, (float)mask.Thickness)) graphics.DrawLine(pen, points[0], points[1]);
                                 break;
                             case "polyLine":
-                                // Open polyline, same as in LabelToIImages.
-                                graphics.DrawLines(new Pen(Color.White, (float)mask.Thickness), points);
+                                // Open polyline, same as in JsonHelper.Red.
+                                using (var pen = new Pen(Color.White, (float)mask.Thickness)) graphics.DrawLines(pen, points);
                                 break;
                         }
                     }

@@ -80,13 +80,14 @@ namespace CLIP
                             }
 
                             // A missing Class or StrokeThickness parses an empty string and
-                            // throws, which empties the whole result, not just this entry;
-                            // double.Parse uses the current culture.
+                            // throws, which empties the whole result, not just this entry. The
+                            // thickness, a number or a string, reads with a dot as the decimal
+                            // separator on any culture.
                             Label label = new Label()
                             {
                                 Class = ulong.Parse(jObject["Class"]?.ToString() ?? string.Empty),
                                 Shape = jObject["Shape"]?.ToString(),
-                                Thickness = double.Parse(jObject["StrokeThickness"]?.ToString() ?? string.Empty),
+                                Thickness = Convert.ToDouble((jObject["StrokeThickness"] as JValue)?.Value ?? string.Empty, System.Globalization.CultureInfo.InvariantCulture),
                                 Points = jObject["Points"]?.ToObject<System.Collections.Generic.List<System.Windows.Point>>(),
                             };
                             labels.Add(label);
@@ -110,7 +111,7 @@ namespace CLIP
                 Bitmap bitmapLabel = new Bitmap(width, height);
                 using (var graphics = Graphics.FromImage(bitmapLabel))
                 {
-                    graphics.FillRectangle(new SolidBrush(Color.Black), 0, 0, width, height);
+                    graphics.FillRectangle(Brushes.Black, 0, 0, width, height);
                     foreach (Label label in labels)
                     {
                         // Coordinates are truncated toward zero, so 12.9 becomes 12 and -0.5
@@ -130,7 +131,7 @@ namespace CLIP
                                     var rectangleLocation = new System.Drawing.Point(Math.Min(points[0].X, points[1].X), Math.Min(points[0].Y, points[1].Y));
                                     var rectangleSize = new System.Drawing.Size(Math.Abs(points[0].X - points[1].X), Math.Abs(points[0].Y - points[1].Y));
                                     Rectangle filledRectangle = new Rectangle(rectangleLocation, rectangleSize);
-                                    graphics.FillRectangle(new SolidBrush(Color.White), filledRectangle);
+                                    graphics.FillRectangle(Brushes.White, filledRectangle);
                                     break;
                                 }
                             case "ellipse":
@@ -138,20 +139,19 @@ namespace CLIP
                                     var rectangleLocation = new System.Drawing.Point(Math.Min(points[0].X, points[1].X), Math.Min(points[0].Y, points[1].Y));
                                     var rectangleSize = new System.Drawing.Size(Math.Abs(points[0].X - points[1].X), Math.Abs(points[0].Y - points[1].Y));
                                     Rectangle filledRectangle = new Rectangle(rectangleLocation, rectangleSize);
-                                    graphics.FillEllipse(new SolidBrush(Color.White), filledRectangle);
+                                    graphics.FillEllipse(Brushes.White, filledRectangle);
                                     break;
                                 }
                             // Unknown shape names fall through the switch and draw nothing.
                             case "polygon":
-                                graphics.FillPolygon(new SolidBrush(Color.White), points);
+                                graphics.FillPolygon(Brushes.White, points);
                                 break;
                             case "line":
-                                graphics.DrawLine(new Pen(Color.White, (float)label.Thickness), points[0], points[1]);
+                                using (var pen = new Pen(Color.White, (float)label.Thickness)) graphics.DrawLine(pen, points[0], points[1]);
                                 break;
                             case "polyLine":
-                                // DrawPolygon closes the outline back to the first point, so a
-                                // "polyLine" here comes out as a closed shape.
-                                graphics.DrawPolygon(new Pen(Color.White, (float)label.Thickness), points);
+                                // DrawLines leaves the polyline open.
+                                using (var pen = new Pen(Color.White, (float)label.Thickness)) graphics.DrawLines(pen, points);
                                 break;
                         }
                     }
@@ -188,7 +188,7 @@ namespace CLIP
                     {
                         using (var graphics = Graphics.FromImage(bitmapLabel))
                         {
-                            graphics.FillRectangle(new SolidBrush(Color.Black), 0, 0, width, height);
+                            graphics.FillRectangle(Brushes.Black, 0, 0, width, height);
                             foreach (Label label in labels.Where(x => x.Class == classNum))
                             {
                                 // One label without points abandons the entire result with null,
@@ -206,7 +206,7 @@ namespace CLIP
                                             var rectangleLocation = new System.Drawing.Point(Math.Min(points[0].X, points[1].X), Math.Min(points[0].Y, points[1].Y));
                                             var rectangleSize = new System.Drawing.Size(Math.Abs(points[0].X - points[1].X), Math.Abs(points[0].Y - points[1].Y));
                                             Rectangle filledRectangle = new Rectangle(rectangleLocation, rectangleSize);
-                                            graphics.FillRectangle(new SolidBrush(Color.White), filledRectangle);
+                                            graphics.FillRectangle(Brushes.White, filledRectangle);
                                             break;
                                         }
                                     case "ellipse":
@@ -214,19 +214,19 @@ namespace CLIP
                                             var rectangleLocation = new System.Drawing.Point(Math.Min(points[0].X, points[1].X), Math.Min(points[0].Y, points[1].Y));
                                             var rectangleSize = new System.Drawing.Size(Math.Abs(points[0].X - points[1].X), Math.Abs(points[0].Y - points[1].Y));
                                             Rectangle filledRectangle = new Rectangle(rectangleLocation, rectangleSize);
-                                            graphics.FillEllipse(new SolidBrush(Color.White), filledRectangle);
+                                            graphics.FillEllipse(Brushes.White, filledRectangle);
                                             break;
                                         }
                                     case "polygon":
-                                        graphics.FillPolygon(new SolidBrush(Color.White), points);
+                                        graphics.FillPolygon(Brushes.White, points);
                                         break;
                                     case "line":
-                                        graphics.DrawLine(new Pen(Color.White, (float)label.Thickness), points[0], points[1]);
+                                        using (var pen = new Pen(Color.White, (float)label.Thickness)) graphics.DrawLine(pen, points[0], points[1]);
                                         break;
                                     case "polyLine":
-                                        // DrawLines leaves the path open, unlike the DrawPolygon
-                                        // used in GetLabelImage and LabelToIImage.
-                                        graphics.DrawLines(new Pen(Color.White, (float)label.Thickness), points);
+                                        // DrawLines leaves the path open, as in GetLabelImage and
+                                        // LabelToIImage.
+                                        using (var pen = new Pen(Color.White, (float)label.Thickness)) graphics.DrawLines(pen, points);
                                         break;
                                 }
 
@@ -261,7 +261,7 @@ namespace CLIP
                 {
                     using (var graphics = Graphics.FromImage(bitmapLabel))
                     {
-                        graphics.FillRectangle(new SolidBrush(Color.Black), 0, 0, width, height);
+                        graphics.FillRectangle(Brushes.Black, 0, 0, width, height);
                         foreach (Label label in labels)
                         {
                             // One label without points returns null for the whole result.
@@ -278,7 +278,7 @@ namespace CLIP
                                         var rectangleLocation = new System.Drawing.Point(Math.Min(points[0].X, points[1].X), Math.Min(points[0].Y, points[1].Y));
                                         var rectangleSize = new System.Drawing.Size(Math.Abs(points[0].X - points[1].X), Math.Abs(points[0].Y - points[1].Y));
                                         Rectangle filledRectangle = new Rectangle(rectangleLocation, rectangleSize);
-                                        graphics.FillRectangle(new SolidBrush(Color.White), filledRectangle);
+                                        graphics.FillRectangle(Brushes.White, filledRectangle);
                                         break;
                                     }
                                 case "ellipse":
@@ -286,17 +286,17 @@ namespace CLIP
                                         var rectangleLocation = new System.Drawing.Point(Math.Min(points[0].X, points[1].X), Math.Min(points[0].Y, points[1].Y));
                                         var rectangleSize = new System.Drawing.Size(Math.Abs(points[0].X - points[1].X), Math.Abs(points[0].Y - points[1].Y));
                                         Rectangle filledRectangle = new Rectangle(rectangleLocation, rectangleSize);
-                                        graphics.FillEllipse(new SolidBrush(Color.White), filledRectangle);
+                                        graphics.FillEllipse(Brushes.White, filledRectangle);
                                         break;
                                     }
                                 case "polygon":
-                                    graphics.FillPolygon(new SolidBrush(Color.White), points);
+                                    graphics.FillPolygon(Brushes.White, points);
                                     break;
                                 case "line":
-                                    graphics.DrawLine(new Pen(Color.White, (float)label.Thickness), points[0], points[1]);
+                                    using (var pen = new Pen(Color.White, (float)label.Thickness)) graphics.DrawLine(pen, points[0], points[1]);
                                     break;
                                 case "polyLine":
-                                    graphics.DrawPolygon(new Pen(Color.White, (float)label.Thickness), points);
+                                    using (var pen = new Pen(Color.White, (float)label.Thickness)) graphics.DrawLines(pen, points);
                                     break;
                             }
 

@@ -72,6 +72,7 @@ namespace CLIP
 			GalaSoft.MvvmLight.Messaging.Messenger.Default.Unregister(_importLabelWindow);
 			GalaSoft.MvvmLight.Messaging.Messenger.Default.Unregister(_importMaskWindow);
 			GalaSoft.MvvmLight.Messaging.Messenger.Default.Unregister(_exportWindow);
+			GalaSoft.MvvmLight.Messaging.Messenger.Default.Unregister(this);
 			// Balances the registration made at the start of Initialize.
 			ServiceLocator.Instance.Unregister<IMessageBoxHelper>();
 		}

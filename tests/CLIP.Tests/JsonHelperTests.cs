@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using CLIP.Model;
 using ViDi2.Common.Utilities;
 using ViDi2.Training.UI;
@@ -35,6 +37,21 @@ namespace CLIP.Tests
             Points = new[] { from, to }.Select(System.Windows.Point.Parse).ToList()
         };
 
+        /// <summary>Reads on a culture whose decimal separator is a comma.</summary>
+        private static T OnCommaCulture<T>(Func<T> read)
+        {
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                return read();
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
+        }
+
         [Fact]
         public void RedIsValidNeedsEveryField()
         {
@@ -50,6 +67,24 @@ namespace CLIP.Tests
             Assert.Equal((3ul, "rectangle", 1.0), (label.Class, label.Shape, label.Thickness));
             Assert.Equal(new[] { new System.Windows.Point(1, 2), new System.Windows.Point(5, 6) }, label.Points);
             Assert.Empty(JsonHelper.Red.GetLabels(Write("not json")));
+
+            var path = Write(@"{""Labels"":[{""Class"":1,""Shape"":""line"",""StrokeThickness"":""2.5"",""Points"":[""0,0"",""1,1""]},{""Class"":1,""Shape"":""line"",""StrokeThickness"":2.5,""Points"":[""0,0"",""1,1""]}]}");
+            Assert.Equal(new[] { 2.5, 2.5 }, OnCommaCulture(() => JsonHelper.Red.GetLabels(path)).Select(x => x.Thickness));
+        }
+
+        [Fact]
+        public void RedPolyLineStaysOpen()
+        {
+            var path = Write(@"{""Labels"":[{""Class"":1,""Shape"":""polyLine"",""StrokeThickness"":1,""Points"":[""0,0"",""9,0"",""9,9""]}]}");
+
+            using (var image = JsonHelper.Red.GetLabelImage(path, 10, 10))
+            {
+                Assert.Equal(Color.White.ToArgb(), image.GetPixel(5, 0).ToArgb());
+                Assert.Equal(Color.Black.ToArgb(), image.GetPixel(5, 5).ToArgb());
+            }
+            var single = JsonHelper.Red.LabelToIImage(10, 10, JsonHelper.Red.GetLabels(path), "Defect").Single().Value;
+            Assert.Equal(Color.White.ToArgb(), single.Bitmap.GetPixel(5, 0).ToArgb());
+            Assert.Equal(Color.Black.ToArgb(), single.Bitmap.GetPixel(5, 5).ToArgb());
         }
 
         [Fact]
@@ -110,6 +145,8 @@ namespace CLIP.Tests
                 Assert.Equal(Color.Black.ToArgb(), image.GetPixel(7, 7).ToArgb());
             }
             Assert.Empty(JsonHelper.Mask.GetMasks(Write(@"{""Other"":[]}")));
+            var path = Write(@"{""Masks"":[{""Shape"":""line"",""StrokeThickness"":""2.5"",""Points"":[""0,0"",""4,4""]}]}");
+            Assert.Equal(2.5, OnCommaCulture(() => JsonHelper.Mask.GetMasks(path)).Single().Thickness);
         }
     }
 

@@ -148,10 +148,12 @@ namespace CLIP.View
                     // Return changes nothing.
                     UpdateRadioButton();
                     break;
+                default:
+                    return;
             }
 
-            // Every key is marked handled while a row is selected, so keys not listed above never
-            // reach the grid or other controls.
+            // The keys listed above are marked handled while a row is selected; other keys reach
+            // the grid and the other controls.
             e.Handled = true;
         }
 
@@ -199,8 +201,8 @@ namespace CLIP.View
                     UpdateRadioButton();
                     break;
                 case "Apply":
-                    // With any row still undecided, OK sets every row to Imported, including rows
-                    // already decided, and then applies. Cancel leaves the dialog open.
+                    // With any row still undecided, OK sets the undecided rows to Imported, keeps the
+                    // rows already decided, and then applies. Cancel leaves the dialog open.
                     if (_greenImportViewModel.ConflictViews.Any(x => x.SelectedLabel == null))
                     {
                         if (ServiceLocator.Instance.GetExistingInstance<IMessageBoxHelper>()
@@ -208,7 +210,7 @@ namespace CLIP.View
                                     true) ==
                             MessageBoxResult.OK)
                         {
-                            _greenImportViewModel.ConflictViews.ForEach(x =>
+                            _greenImportViewModel.ConflictViews.Where(x => x.SelectedLabel == null).ToList().ForEach(x =>
                                 _greenImportViewModel.SetSelectedLabel(x, false));
                             _greenImportViewModel.ApplyConflictItem();
 

@@ -164,9 +164,9 @@ namespace CLIP.View
                     UpdateRadioButton();
                     break;
                 default:
-                    break;
+                    return;
             }
-            // Marks every key handled while a row is selected, including keys with no case above.
+            // Marks the keys above handled while a row is selected; other keys pass on.
             e.Handled = true;
         }
 
@@ -206,15 +206,15 @@ namespace CLIP.View
                     UpdateRadioButton();
                     break;
                 case "Apply":
-                    // If any conflict is still undecided, a warning is shown. On OK, every
-                    // conflict, including ones already decided, is set to the imported label
-                    // before applying. Any other answer leaves the dialog open.
+                    // If any conflict is still undecided, a warning is shown. On OK, the undecided
+                    // conflicts are set to the imported label, the decided ones keep their choice,
+                    // and all are applied. Any other answer leaves the dialog open.
                     if (_redImportViewModel.ConflictViews.Any(x => x.SelectedLabel == null) == true)
                     {
                         var result = ServiceLocator.Instance.GetExistingInstance<IMessageBoxHelper>().ShowWarningBox(Properties.Resources.Warning_Message_CheckConflictDialog_Apply_Pop_Up, true);
                         if (result == MessageBoxResult.OK)
                         {
-                            _redImportViewModel.ConflictViews.ForEach(x => _redImportViewModel.SetSelectedLabel(x, false));
+                            _redImportViewModel.ConflictViews.Where(x => x.SelectedLabel == null).ToList().ForEach(x => _redImportViewModel.SetSelectedLabel(x, false));
                             _redImportViewModel.ApplyConflictItem();
                             Close();
                         }

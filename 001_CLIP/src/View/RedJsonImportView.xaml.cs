@@ -21,7 +21,7 @@ namespace CLIP.View
                 NotifyOnValidationError = true
             };
             // The rule keeps only a weak reference to the grid's items, so it does not hold the
-            // grid alive. It checks the new name against every row, including the one being
+            // grid alive. It checks the new name against every row but the one being
             // edited.
             classNameBinding.ValidationRules.Add(new ClassNameValidationRule(DefectPixelTable.Items));
 

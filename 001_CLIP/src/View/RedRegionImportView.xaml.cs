@@ -21,7 +21,7 @@ namespace CLIP.View
                 NotifyOnValidationError = true
             };
             // The weak reference keeps the rule from holding the grid alive. A name counts as a
-            // duplicate if any row, including the edited one, already has it.
+            // duplicate if any other row already has it.
             classNameBinding.ValidationRules.Add(new ClassNameValidationRule(DefectPixelTable.Items));
 
             var pixelValueBinding = new System.Windows.Data.Binding()

@@ -22,13 +22,13 @@ namespace CLIP.ViewModel
 
         public BlueExportViewModel()
         {
-            // Removing the handler before adding it keeps one subscription when the same tool is
-            // sent again.
+            // Removing the handler from the previous tool before adding it keeps one subscription,
+            // also when the same tool is sent again.
             Messenger.Default.Register<ChangeToolMessage>(this, "blue", s =>
             {
+                if (_tool != null) _tool.Status.PropertyChanged -= StatusOnPropertyChanged;
                 _tool = s.Element;
                 _database = _tool.Database;
-                _tool.Status.PropertyChanged -= StatusOnPropertyChanged;
                 _tool.Status.PropertyChanged += StatusOnPropertyChanged;
             });
         }

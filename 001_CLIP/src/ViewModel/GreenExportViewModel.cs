@@ -30,9 +30,10 @@ namespace CLIP.ViewModel
             // away.
             Messenger.Default.Register<ChangeToolMessage>(this, "green", s =>
             {
+                // The handler leaves the previous tool before it joins the new one.
+                if (_tool != null) _tool.Status.PropertyChanged -= StatusOnPropertyChanged;
                 _tool = s.Element;
                 _database = _tool.Database;
-                _tool.Status.PropertyChanged -= StatusOnPropertyChanged;
                 _tool.Status.PropertyChanged += StatusOnPropertyChanged;
                 ExportClickCommand?.RaiseCanExecuteChanged();
             });

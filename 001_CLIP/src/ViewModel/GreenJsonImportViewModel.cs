@@ -111,6 +111,13 @@ namespace CLIP.ViewModel
             if (_ImageLabelDict == null)
                 return;
 
+            // A cancel during the read pass ends the import before anything is applied.
+            if (token.IsCancellationRequested || canceled)
+            {
+                _ImageLabelDict = null;
+                return;
+            }
+
             if (!_ImageLabelDict.Any())
                 return;
 
@@ -255,9 +262,9 @@ namespace CLIP.ViewModel
 
                     prevErrors.Add(ex.Message);
                 }
-                // Unlike the read pass, a failure here returns false, which ends the apply loop
-                // after the first failing image.
-                return false;
+                // As in the read pass, a failure here returns true, so one image's failure does not
+                // end the apply loop; Cancel in the error box does.
+                return true;
             }
         }
     }

@@ -288,7 +288,7 @@ namespace CLIP.ViewModel
                 var width = img.Width;
                 var height = img.Height;
 
-                var maskImg = MaskToIImage(width, height, masks);
+                using var maskImg = MaskToIImage(width, height, masks);
 
                 Database.SetViewMask(sortedViewKey.ToFilterString(), maskImg);
             }
@@ -296,9 +296,10 @@ namespace CLIP.ViewModel
 
         private IImage MaskToIImage(int width, int height, List<Mask> masks)
         {
-            // The image is handed on to the caller, so it is not disposed here.
-            using (var mem = new MemoryStream(CLIPLib.CLIPLib.ImageToByteArray(JsonHelper.Mask.GetMaskImage(width, height, masks))))
-                return ServiceLocator.Instance.GetNewInstance<IImageFactory>().Create(mem);
+            // The image is handed on to the caller with the stream it is read from, so neither is
+            // disposed here.
+            using (var bitmap = JsonHelper.Mask.GetMaskImage(width, height, masks))
+                return ServiceLocator.Instance.GetNewInstance<IImageFactory>().Create(new MemoryStream(CLIPLib.CLIPLib.ImageToByteArray(bitmap)));
         }
 
         protected override bool CheckIsValidFile(string jsonPath)
@@ -397,16 +398,12 @@ namespace CLIP.ViewModel
             //check size
             var (width, height) = PngHelper.GetImageSize(filePath);
 
-            // Unlike the other importers, an oversized file that the user accepts is not applied;
-            // it is only skipped, and the batch goes on.
+            // An oversized file is applied only after the user agrees; declining stops the batch.
             if (width > MaxImageSize || height > MaxImageSize)
             {
                 if (!PromptUserIfShouldContinue(Path.GetFileName(filePath), Properties.Resources.Caption_Import_Labels)) return false;
             }
-            else
-            {
-                CheckMatchedAndApplyMask(filePath);
-            }
+            CheckMatchedAndApplyMask(filePath);
             return true;
         }
 

@@ -32,9 +32,10 @@ namespace CLIP.ViewModel
         {
             Messenger.Default.Register<ChangeToolMessage>(this, "red", s =>
             {
+                // The handler leaves the previous tool before it joins the new one.
+                if (_tool != null) _tool.Status.PropertyChanged -= StatusOnPropertyChanged;
                 _tool = s.Element;
                 _database = _tool.Database;
-                _tool.Status.PropertyChanged -= StatusOnPropertyChanged;
                 _tool.Status.PropertyChanged += StatusOnPropertyChanged;
             });
         }

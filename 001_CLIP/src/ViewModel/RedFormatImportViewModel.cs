@@ -143,7 +143,7 @@ namespace CLIP.ViewModel
             {
                 foreach (var className in label.KnownClasses)
                 {
-                    Database.SetRegionsImage(viewKey, className, label.ToIImage(className));
+                    using (var image = label.ToIImage(className)) Database.SetRegionsImage(viewKey, className, image);
                 }
             }
             else
@@ -169,7 +169,8 @@ namespace CLIP.ViewModel
 
             var drawingContext = new DrawingContext { ShowLabels = true, PreferSimpleGraphics = true, AsyncLoading = false };
             var overlayImage = Database.GetMarking(viewKey).OverlayImage(drawingContext).BitmapSource();
-            var viewBitmap = Database.GetViewImage(viewKey).Bitmap;
+            using var viewImage = Database.GetViewImage(viewKey);
+            var viewBitmap = viewImage.Bitmap;
             using (var drawBitmap = new Bitmap(viewBitmap.Width, viewBitmap.Height))
             using (var labelBitmap = RedLabelFormat.GetBitmap(filePath))
             using (var regionImage = CreateOverlayRegionImage(labelBitmap, 0))

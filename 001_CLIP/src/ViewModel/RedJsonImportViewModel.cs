@@ -177,6 +177,7 @@ namespace CLIP.ViewModel
                 List<Model.Label> labels = item as List<Model.Label>;
                 Dictionary<string, IImage> labelImages = JsonLabelToImages(width, height, labels);
                 ApplyRegionToDatabase(filePath, viewKey, labelImages, labels);
+                labelImages?.Values.ToList().ForEach(x => x.Dispose());
             }
         }
 
@@ -317,6 +318,7 @@ namespace CLIP.ViewModel
 
                     break;
             }
+            labelImages?.Values.ToList().ForEach(x => x.Dispose());
         }
 
         /// <summary>
@@ -333,7 +335,8 @@ namespace CLIP.ViewModel
             // Loading is synchronous, so the overlay is complete before its bitmap is taken.
             var drawingContext = new ViDi2.Training.UI.DrawingContext { ShowLabels = true, PreferSimpleGraphics = true, AsyncLoading = false };
             BitmapSource resultBitmap = Database.GetMarking(viewKey).OverlayImage(drawingContext).BitmapSource();
-            System.Drawing.Bitmap originBitmap = Database.GetViewImage(viewKey, "", 0).Bitmap;
+            using IImage viewImage = Database.GetViewImage(viewKey, "", 0);
+            System.Drawing.Bitmap originBitmap = viewImage.Bitmap;
 
             BitmapSource labelBitmap;
             using (Bitmap drawBitmap = new Bitmap(originBitmap.Width, originBitmap.Height))
@@ -341,7 +344,8 @@ namespace CLIP.ViewModel
                 using (Graphics g = Graphics.FromImage(drawBitmap))
                 {
                     g.DrawImage(originBitmap, 0, 0, originBitmap.Width, originBitmap.Height);
-                    using (Bitmap regionImage = CreateOverlayRegionImage(JsonHelper.Red.GetLabelImage(filePath, originBitmap.Width, originBitmap.Height), 0))
+                    using (Bitmap labelImage = JsonHelper.Red.GetLabelImage(filePath, originBitmap.Width, originBitmap.Height))
+                    using (Bitmap regionImage = CreateOverlayRegionImage(labelImage, 0))
                     {
                         g.DrawImage(regionImage, new Rectangle(0, 0, originBitmap.Width, originBitmap.Height), 0, 0, originBitmap.Width, originBitmap.Height, GraphicsUnit.Pixel, ImageAttributes);
                     }

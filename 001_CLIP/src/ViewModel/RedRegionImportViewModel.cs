@@ -340,12 +340,14 @@ namespace CLIP.ViewModel
             };
             var overlayImage = Database.GetMarking(viewKey).OverlayImage(drawingContext).BitmapSource();
 
-            var bitmap = Database.GetViewImage(viewKey).Bitmap;
+            using var viewImage = Database.GetViewImage(viewKey);
+            var bitmap = viewImage.Bitmap;
             using Bitmap regionBitmap = new Bitmap(bitmap.Width, bitmap.Height);
             using (Graphics g = Graphics.FromImage(regionBitmap))
             {
                 g.DrawImage(bitmap, 0, 0, bitmap.Width, bitmap.Height);
-                using (Bitmap overlayRegionBitmap = CreateOverlayRegionImage(new Bitmap(filePath), BackGroundPixel))
+                using (Bitmap fileBitmap = new Bitmap(filePath))
+                using (Bitmap overlayRegionBitmap = CreateOverlayRegionImage(fileBitmap, BackGroundPixel))
                 {
                     // The source rectangle uses the view image size, so the mask lines up pixel
                     // for pixel only when both sizes agree.
