@@ -70,14 +70,12 @@ namespace CLIPLib.Format
 
         public byte[] ToBytes()
         {
-            byte[] frameStream;
             var format = new BinaryFormatter();
             using (var ms = new MemoryStream())
             {
                 format.Serialize(ms, this);
-                frameStream = ms.ToArray();
+                return ms.ToArray();
             }
-            return frameStream;
         }
 
         /// <summary>
@@ -87,13 +85,12 @@ namespace CLIPLib.Format
         /// <returns>Returns a <see cref="RedLabelFormat"/> created from the passed in data.</returns>
         public static RedLabelFormat Parse(byte[] item)
         {
-            RedLabelFormat format;
             BinaryFormatter bf = new BinaryFormatter { Binder = CLIPLib.FormatBinder };
             try
             {
                 using (MemoryStream ms = new MemoryStream(item))
                 {
-                    format = (RedLabelFormat)bf.Deserialize(ms);
+                    return (RedLabelFormat)bf.Deserialize(ms);
                 }
             }
             catch (Exception e)
@@ -101,7 +98,6 @@ namespace CLIPLib.Format
                 Console.WriteLine(e);
                 throw;
             }
-            return format;
         }
 
         public IImage ToIImage(string key)
@@ -111,7 +107,7 @@ namespace CLIPLib.Format
                 return null;
             }
 
-            Image image;
+            Bitmap image;
             using (var ms = new MemoryStream(RegionImageBuffers[key]))
             using (var source = Image.FromStream(ms))
             {
@@ -119,18 +115,15 @@ namespace CLIPLib.Format
                 image = new Bitmap(source);
             }
 
-            return new FormsImage((Bitmap)image);
+            return new FormsImage(image);
         }
 
         public static RedLabelFormat Parse(string filePath)
         {
-            RedLabelFormat redLabel;
             using (var inputStream = CLIPLib.DecryptFile(filePath))
             {
-                redLabel = Parse(CLIPFormat.Parser.ParseFrom(inputStream).LabelingInfo.ToByteArray());
+                return Parse(CLIPFormat.Parser.ParseFrom(inputStream).LabelingInfo.ToByteArray());
             }
-
-            return redLabel;
         }
 
         /// <summary>
@@ -151,16 +144,14 @@ namespace CLIPLib.Format
                     // outer
                     g.FillPolygon(
                         Brushes.White,
-                        region.Outer.ToList().ConvertAll(x => { return new System.Drawing.PointF(x.X, x.Y); })
-                        .ToArray()
+                        region.Outer.ToArray()
                         );
                     // inner
                     foreach (var innerRegion in region.Inner)
                     {
                         g.FillPolygon(
                             Brushes.Black,
-                            innerRegion.ToList().ConvertAll(x => { return new System.Drawing.PointF(x.X, x.Y); })
-                            .ToArray()
+                            innerRegion.ToArray()
                             );
                     }
                 }
