@@ -86,13 +86,6 @@ namespace ViDi2.Training.UI
             }
         }
     }
-
-    /// <summary>
-    /// Declared for a using alias alone.
-    /// </summary>
-    public static class Utilities
-    {
-    }
 }
 
 namespace ViDi2.Training.UI.ViewModels

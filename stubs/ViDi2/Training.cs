@@ -170,13 +170,3 @@ namespace ViDi2.Training
         IMarking<IView> GetMarking(ViewKey viewKey);
     }
 }
-
-namespace ViDi2.Training.SortOrder
-{
-    /// <summary>
-    /// Declared for a using alias alone.
-    /// </summary>
-    public enum DatabaseSortOrderDirection
-    {
-    }
-}

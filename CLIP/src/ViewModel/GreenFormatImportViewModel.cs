@@ -4,20 +4,16 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 
-using GreenLabel = CLIPLib.Format.GreenLabelFormat;
 using ViewKey = ViDi2.Training.ViewKey;
 using SortedViewKey = ViDi2.Training.SortedViewKey;
-using ViDiLogger = ViDi2.Logging.ViDiLogManager;
 using FrameKey = ViDi2.FrameKey;
-using Utilities_UI = ViDi2.Training.UI.Utilities;
-using IToolDatabase = ViDi2.Training.IToolDatabase;
-using IDatabase = ViDi2.Training.IDatabase;
-using ViewModelBase = ViDi2.Training.UI.ViewModels.DatabaseOverviewViewModelBase;
 using ServiceLocator = ViDi2.Common.Utilities.ServiceLocator;
 
 using ConflictItem = CLIP.Model.ConflictItem;
 
 using ViDi2;
+using ViDi2.Logging;
+using ViDi2.Training.UI.ViewModels;
 using ViDi2.UI;
 using CLIPLib.Format;
 
@@ -46,10 +42,10 @@ namespace CLIP.ViewModel
             // across all files and then flushed once by the Update below.
             var deferredActions = GetDeferrersForEntireStream();
 
-            int lbCount = 0;
+            int index = 0;
             foreach (var labelFile in labelList)
             {
-                progressControl.Position = lbCount++;
+                progressControl.Position = index++;
                 progressControl.Description = "Apply Labels '" + Path.GetFileName(labelFile) + "' ...";
 
                 // OpenFileCheckAndApplyLabelToDatabase here always returns true, even when parsing
@@ -128,7 +124,7 @@ namespace CLIP.ViewModel
         {
             try
             {
-                var labelFormat = GreenLabel.Parse(filePath);
+                var labelFormat = GreenLabelFormat.Parse(filePath);
                 return CheckValidAndApplyToDatabase(filePath, labelFormat);
             }
             catch (Exception ex)
@@ -152,7 +148,7 @@ namespace CLIP.ViewModel
 
         protected override bool CheckValidAndApplyToDatabase(string filePath, object item)
         {
-            CheckMatchedAndApplyLabel(filePath, item as GreenLabel);
+            CheckMatchedAndApplyLabel(filePath, item as GreenLabelFormat);
             return true;
         }
 
@@ -163,7 +159,7 @@ namespace CLIP.ViewModel
         /// </summary>
         protected override void CheckMatchedAndApplyLabel(string filePath, object item)
         {
-            var label = item as GreenLabel;
+            var label = item as GreenLabelFormat;
             var viewKey = new ViewKey(new FrameKey(label.SampleName, label.FrameIndex), label.ViewIndex);
             SortedViewKey matchedItem = Database.List(viewKey.ToFilterString()).FirstOrDefault();
 
@@ -186,9 +182,9 @@ namespace CLIP.ViewModel
             var tagsStr = JoinString(tags);
             // An existing label that differs from the imported one is recorded as a conflict and
             // kept as it is, not overwritten.
-            if (view is IGreenLabeledView)
+            if (view is IGreenLabeledView labeledView)
             {
-                var originLabel = JoinString((view as IGreenLabeledView).LabeledTags);
+                var originLabel = JoinString(labeledView.LabeledTags);
                 if (CheckConflict(originLabel, tagsStr))
                 {
                     ConflictViews.Add(new ConflictItem(viewKey, filePath, originLabel, tagsStr));
@@ -208,13 +204,13 @@ namespace CLIP.ViewModel
         /// </summary>
         protected override bool CheckConflict(string originLabel, string importedLabel)
         {
-            var tagsSplit = originLabel?.Split(',');
-            var labelsSplit = importedLabel?.Split(',');
+            var originLabelSplit = originLabel?.Split(',');
+            var importedLabelSplit = importedLabel?.Split(',');
 
-            if (labelsSplit.All(x => string.IsNullOrEmpty(x)))
+            if (importedLabelSplit.All(x => string.IsNullOrEmpty(x)))
                 return true;
 
-            if (labelsSplit.Except(tagsSplit).Any() || tagsSplit.Except(labelsSplit).Any())
+            if (importedLabelSplit.Except(originLabelSplit).Any() || originLabelSplit.Except(importedLabelSplit).Any())
                 return true;
 
             return false;
@@ -224,12 +220,12 @@ namespace CLIP.ViewModel
         {
             try
             {
-                var labelFile = GreenLabel.Parse(filePath);
+                GreenLabelFormat.Parse(filePath);
                 return true;
             }
             catch (Exception ex)
             {
-                ViDiLogger.GetLogger(typeof(ViewModelBase)).Error(ex);
+                ViDiLogManager.GetLogger(typeof(DatabaseOverviewViewModelBase)).Error(ex);
                 return false;
             }
         }

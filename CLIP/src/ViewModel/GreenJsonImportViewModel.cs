@@ -6,11 +6,6 @@ using System.Threading;
 
 using ViewKey = ViDi2.Training.ViewKey;
 using SortedViewKey = ViDi2.Training.SortedViewKey;
-using ViDiLogger = ViDi2.Logging.ViDiLogManager;
-using FrameKey = ViDi2.FrameKey;
-using Utilities_UI = ViDi2.Training.UI.Utilities;
-using IToolDatabase = ViDi2.Training.IToolDatabase;
-using ViewModelBase = ViDi2.Training.UI.ViewModels.DatabaseOverviewViewModelBase;
 using ServiceLocator = ViDi2.Common.Utilities.ServiceLocator;
 
 using ConflictItem = CLIP.Model.ConflictItem;
@@ -79,7 +74,7 @@ namespace CLIP.ViewModel
         {
             bool canceled = false;
             var prevErrors = new List<string>();
-            int jsCount = 0;
+            int index = 0;
 
             foreach (var jsonFilePath in jsonFiles)
             {
@@ -90,7 +85,7 @@ namespace CLIP.ViewModel
                 // different file.
                 prevErrors.Clear();
 
-                progressControl.Position = jsCount++;
+                progressControl.Position = index++;
                 progressControl.Description = "Read Json Files '" + Path.GetFileName(jsonFilePath) + "' ...";
 
                 if (!OpenFileCheckAndGetImageDictionary(jsonFilePath, ref prevErrors, ref canceled))
@@ -139,10 +134,10 @@ namespace CLIP.ViewModel
             var deferredActions = GetDeferrersForEntireStream();
             ResetProgressControl(progressControl, _ImageLabelDict.Count);
             prevErrors.Clear();
-            int ldImgKey = 0;
+            index = 0;
             foreach (var imageFileName in _ImageLabelDict.Keys)
             {
-                progressControl.Position = ldImgKey++;
+                progressControl.Position = index++;
                 progressControl.Description = "Apply Labels '" + imageFileName + "' ...";
                 
                 if (!OpenFileCheckAndApplyLabelToDatabase(imageFileName, ref prevErrors, ref canceled))
@@ -179,11 +174,11 @@ namespace CLIP.ViewModel
                 var imagePathDictFromJson = JsonHelper.Green.GetLabelDictionary(filePath);
                 if (imagePathDictFromJson != null)
                 {
-                    foreach (var ip in imagePathDictFromJson)
+                    foreach (var imageLabels in imagePathDictFromJson)
                     {
                         // Add throws when the same image name appears twice, even across different
                         // files. That error is reported through the handler below.
-                        _ImageLabelDict.Add(ip.Key, ip.Value);
+                        _ImageLabelDict.Add(imageLabels.Key, imageLabels.Value);
                     }
                 }
 
@@ -208,9 +203,9 @@ namespace CLIP.ViewModel
         {
             var view = Database.GetMarking(viewKey).Views[viewKey.Index];
             var tagsStr = JoinString(tags);
-            if (view is IGreenLabeledView)
+            if (view is IGreenLabeledView labeledView)
             {
-                var originLabel = JoinString((view as IGreenLabeledView).LabeledTags);
+                var originLabel = JoinString(labeledView.LabeledTags);
                 if (CheckConflict(originLabel, tagsStr))
                 {
                     ConflictViews.Add(new ConflictItem(viewKey, filePath, originLabel, tagsStr));

@@ -13,7 +13,6 @@ using ViDi2.Training.UI.ViewModels;
 using ViDi2.UI;
 using System.Threading;
 using System.Windows;
-using DatabaseSortOrderDirection = ViDi2.Training.SortOrder.DatabaseSortOrderDirection;
 using MessageBoxResult = System.Windows.MessageBoxResult;
 using CLIP.Model;
 using Newtonsoft.Json;
@@ -304,7 +303,7 @@ namespace CLIP.ViewModel
 
         protected override bool CheckIsValidFile(string jsonPath)
         {
-            return JsonHelper.Mask.isValid(jsonPath);
+            return JsonHelper.Mask.IsValid(jsonPath);
         }
     }
 
