@@ -1,7 +1,6 @@
 using CLIP.Message;
 using CLIP.ViewModel;
 using GalaSoft.MvvmLight.Messaging;
-using System.ComponentModel;
 using System.Windows;
 using ViDi2.Training.UI;
 
@@ -20,13 +19,13 @@ namespace CLIP
             InitializeComponent();
             // Closing is cancelled and the window hidden, so the same instance can be shown again;
             // every Close call below therefore only hides it.
-            Closing += new CancelEventHandler((o, e) =>
+            Closing += (o, e) =>
             {
                 e.Cancel = true;
                 Hide();
-            });
+            };
 
-            Loaded += ((o, e) =>
+            Loaded += (o, e) =>
             {
                 // The "export" token limits these handlers to status bar messages sent with that
                 // token.
@@ -39,7 +38,7 @@ namespace CLIP
                 {
                     pluginContext.MainWindow.StatusBar.Items?.Remove(s.Element);
                 });
-            });
+            };
 
 
             // Initialize the external variables of ExportWindow

@@ -40,7 +40,7 @@ namespace CLIP
 			// unknown or null tools hide both views.
 			GalaSoft.MvvmLight.Messaging.Messenger.Default.Register<ChangeToolMessage>(this, (s) =>
 			{
-				switch ((s.Element as ITool)?.Type)
+				switch (s.Element?.Type)
 				{
 					case ViDi2.ToolType.Segmenter:
 					case ViDi2.ToolType.Locator:
@@ -76,11 +76,11 @@ namespace CLIP
 			// does not follow them.
 			if (e.PropertyName == nameof(ViewModelBase.IsPreviewMode))
 			{
-				if (sender is ViewModelBase ms)
+				if (sender is ViewModelBase toolChainViewModel)
 				{
-					this.RedImportView.RedFormatImportViewModel.IsPreviewMode = ms.IsPreviewMode;
-					this.RedImportView.RedRegionImportViewModel.IsPreviewMode = ms.IsPreviewMode;
-					this.RedImportView.RedJsonImportViewModel.IsPreviewMode = ms.IsPreviewMode;
+					this.RedImportView.RedFormatImportViewModel.IsPreviewMode = toolChainViewModel.IsPreviewMode;
+					this.RedImportView.RedRegionImportViewModel.IsPreviewMode = toolChainViewModel.IsPreviewMode;
+					this.RedImportView.RedJsonImportViewModel.IsPreviewMode = toolChainViewModel.IsPreviewMode;
 				}
 			}
 		}

@@ -47,7 +47,6 @@ namespace CLIP
                         foreach (JToken imageInfo in images)
                         {
                             JProperty imageName = (JProperty)imageInfo;
-                            string name = imageName.Name;
                             // Throws when "class" is missing, which the catch turns into false.
                             imageName.Value.SelectToken("class").ToObject<List<int>>();
                         }
@@ -80,15 +79,15 @@ namespace CLIP
                     foreach (JToken classInfo in classes)
                     {
                         JProperty item = (JProperty)classInfo;
-                        if (int.TryParse(item.Name, out int num) == false)
+                        if (int.TryParse(item.Name, out int classId) == false)
                         {
                             return null;
                         }
                         string name = item.Value.ToString();
                         // A repeated class id keeps its first name.
-                        if (classDict.ContainsKey(num) == false)
+                        if (classDict.ContainsKey(classId) == false)
                         {
-                            classDict.Add(num, name);
+                            classDict.Add(classId, name);
                         }
                     }
 

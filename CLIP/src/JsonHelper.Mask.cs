@@ -18,7 +18,7 @@ namespace CLIP
         /// </summary>
         internal static class Mask
         {
-            public static bool isValid(string filePath)
+            public static bool IsValid(string filePath)
             {
                 using (StreamReader r = new StreamReader(filePath))
                 {

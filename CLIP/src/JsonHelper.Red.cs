@@ -88,7 +88,7 @@ namespace CLIP
                                 Class = ulong.Parse(jObject["Class"]?.ToString() ?? string.Empty),
                                 Shape = jObject["Shape"]?.ToString(),
                                 Thickness = Convert.ToDouble((jObject["StrokeThickness"] as JValue)?.Value ?? string.Empty, System.Globalization.CultureInfo.InvariantCulture),
-                                Points = jObject["Points"]?.ToObject<System.Collections.Generic.List<System.Windows.Point>>(),
+                                Points = jObject["Points"]?.ToObject<List<System.Windows.Point>>(),
                             };
                             labels.Add(label);
                         }
@@ -246,9 +246,9 @@ namespace CLIP
 
             /// <summary>
             /// Draws all labels, whatever their class, into a single mask stored under
-            /// defalutDefectName.
+            /// defaultDefectName.
             /// </summary>
-            public static Dictionary<string, IImage> LabelToIImage(int width, int height, List<Label> labels, string defalutDefectName)
+            public static Dictionary<string, IImage> LabelToIImage(int width, int height, List<Label> labels, string defaultDefectName)
             {
                 if (labels.Any() == false)
                 {
@@ -304,7 +304,7 @@ namespace CLIP
                     }
                     using (MemoryStream imageStream = new MemoryStream(CLIPLib.CLIPLib.ImageToByteArray(bitmapLabel)))
                     {
-                        defects.Add(defalutDefectName, ServiceLocator.Instance.GetNewInstance<ViDi2.Training.UI.IImageFactory>().Create(imageStream));
+                        defects.Add(defaultDefectName, ServiceLocator.Instance.GetNewInstance<ViDi2.Training.UI.IImageFactory>().Create(imageStream));
                     }
                 }
                 return defects;

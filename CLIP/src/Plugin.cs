@@ -27,7 +27,7 @@ namespace CLIP
 		/// Holds the last export status message; while it is ExportStart, tool selection changes do
 		/// not touch the menus.
 		/// </summary>
-		private Message.ExPortStatusCode _exportstatus;
+		private Message.ExPortStatusCode _exportStatus;
 		/// <summary>
 		/// Remembered even during an export so the menus can be rebuilt for the right tool when
 		/// ExportStop arrives.
@@ -99,13 +99,13 @@ namespace CLIP
 				switch (s.Element)
 				{
 					case Message.ExPortStatusCode.ExportStart:
-						_exportstatus = Message.ExPortStatusCode.ExportStart;
+						_exportStatus = Message.ExPortStatusCode.ExportStart;
 						// The whole plug-in menu is disabled for the length of the export, not
 						// just the export entry.
 						_pluginContainerMenuItem.IsEnabled = false;
 						break;
 					case Message.ExPortStatusCode.ExportStop:
-						_exportstatus = Message.ExPortStatusCode.ExportStop;
+						_exportStatus = Message.ExPortStatusCode.ExportStop;
 						// Tool changes that arrived during the export were skipped, so the menus
 						// and views are brought up to date here before the menu is enabled again.
 						ControlImportLabelPluginMenuVisibility(currentTool);
@@ -138,7 +138,7 @@ namespace CLIP
 		{
 			_currentTool = tool;
 			// Only _currentTool is updated mid-export; the ExportStop handler applies it later.
-			if (_exportstatus == Message.ExPortStatusCode.ExportStart) return;
+			if (_exportStatus == Message.ExPortStatusCode.ExportStart) return;
 			ControlImportLabelPluginMenuVisibility(tool);
 			ControlImportMaskPluginMenuVisibility(tool);
 			ControlExportPluginMenuVisibility(tool);
@@ -156,8 +156,8 @@ namespace CLIP
 			{
 				if (_pluginContainerMenuItem?.Contains(x => x.Name == ExportPluginName) ?? false)
 				{
-					var obj = _pluginContainerMenuItem?.Find(x => x.Name == ExportPluginName);
-					_pluginContainerMenuItem?.Items.Remove(obj);
+					var menuItem = _pluginContainerMenuItem?.Find(x => x.Name == ExportPluginName);
+					_pluginContainerMenuItem?.Items.Remove(menuItem);
 				}
 
 				_exportWindow.Close();
@@ -193,8 +193,8 @@ namespace CLIP
 			{
 				if (_pluginContainerMenuItem?.Contains(x => x.Name == ImportMaskPluginName) ?? false)
 				{
-					var obj = _pluginContainerMenuItem?.Find(x => x.Name == ImportMaskPluginName);
-					_pluginContainerMenuItem?.Items.Remove(obj);
+					var menuItem = _pluginContainerMenuItem?.Find(x => x.Name == ImportMaskPluginName);
+					_pluginContainerMenuItem?.Items.Remove(menuItem);
 				}
 
 				_importMaskWindow.Close();
@@ -253,8 +253,8 @@ namespace CLIP
 				default:
 					if (_pluginContainerMenuItem?.Contains(x => x.Name == ImportLabelPluginName) ?? false)
 					{
-						var obj = _pluginContainerMenuItem?.Find(x => x.Name == ImportLabelPluginName);
-						_pluginContainerMenuItem?.Items.Remove(obj);
+						var menuItem = _pluginContainerMenuItem?.Find(x => x.Name == ImportLabelPluginName);
+						_pluginContainerMenuItem?.Items.Remove(menuItem);
 					}
 					// Close is cancelled by the window's Closing handler, so this only hides it.
 					_importLabelWindow.Close();

@@ -18,8 +18,8 @@ namespace CLIP
             byte[] header = new byte[48];
             FileStream fileStream = null;
             BinaryReader binaryReader = null;
-            int Width = -1;
-            int Height = -1;
+            int width = -1;
+            int height = -1;
 
             try
             {
@@ -36,14 +36,14 @@ namespace CLIP
                 if (sb.ToString().StartsWith("89504E470D0A1A0A"))
                 {
                     // 幅情報は16,17,18,19Byteに格納（6Byte目からスタート）
-                    Width = (header[18] << 8) + header[19];
+                    width = (header[18] << 8) + header[19];
                     // 高さ情報は20,21,22,23Byteに格納（6Byte目からスタート）
-                    Height = (header[22] << 8) + header[23];
+                    height = (header[22] << 8) + header[23];
 
                     binaryReader.Close();
                 }
                 // Returns (-1, -1) for any file without the PNG signature.
-                return (Width, Height);
+                return (width, height);
             }
             catch (Exception e)
             {

@@ -33,7 +33,7 @@ namespace CLIP.View
             };
         }
        
-        public void InitViewModel(bool isInternalMode = false)
+        public void InitViewModel(bool isPreviewMode = false)
         {
             GreenFormatImportViewModel = new GreenFormatImportViewModel("VPDL Green Format|*.vglf;*.VGLF");
             GreenJsonImportViewModel = new GreenJsonImportViewModel("Json File|*.json;*.JSON");

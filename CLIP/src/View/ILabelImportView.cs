@@ -12,7 +12,7 @@ namespace CLIP.View
         /// Set by the view model so it can close the view.
         /// </summary>
         Action CloseAction { get; set; }
-        void InitViewModel(bool isInternalMode = false);
+        void InitViewModel(bool isPreviewMode = false);
         void ClearSelectedFiles();
         void CLIP_OnChecked(object sender, RoutedEventArgs e);
     }

@@ -57,9 +57,9 @@ namespace CLIP.View
         }
         public override ValidationResult Validate(object value, System.Globalization.CultureInfo cultureInfo)
         {
-            var TypeError = !int.TryParse(value?.ToString(), out int valueInt);
+            var typeError = !int.TryParse(value?.ToString(), out int valueInt);
             var itemList = (_ItemList.Target as ItemCollection).OfType<DefectPixelItem>();
-            if (TypeError)
+            if (typeError)
                 return new ValidationResult(false, Resources.Warning_Message_Invalid_Type_Pixel_Entered);
 
             if((0 > valueInt) || (255 < valueInt))

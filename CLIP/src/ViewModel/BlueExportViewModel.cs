@@ -66,8 +66,8 @@ namespace CLIP.ViewModel
         /// Not used
         /// </summary>
         /// <param name="view"></param>
-        /// <param name="vieweKey"></param>
-        protected override void ExportLabel(IView view, ViewKey vieweKey)
+        /// <param name="viewKey"></param>
+        protected override void ExportLabel(IView view, ViewKey viewKey)
         {
         }
     }

@@ -71,11 +71,6 @@ namespace CLIP.ViewModel
         private bool _mIsExport;
 
         /// <summary>
-        /// Export 확장자
-        /// </summary>
-        private const string Extension = "vmf";
-
-        /// <summary>
         /// MaskFormat 확장자
         /// </summary>
         protected const string MaskExtension = "vmf";
@@ -363,7 +358,7 @@ namespace CLIP.ViewModel
         {
             // Set when the user answers Cancel in an error box; stops the loop after the current
             // item.
-            var flag = false;
+            var canceled = false;
             ResetProgressControl(progressControl, items.Count);
             // Each distinct error message is shown once. Later items failing with the same message
             // are skipped without a prompt.
@@ -401,7 +396,7 @@ namespace CLIP.ViewModel
                         // item.
                         if (result == MessageBoxResult.Cancel)
                         {
-                            flag = true;
+                            canceled = true;
                         }
 
                         errorCodeList.Add(e.Message);
@@ -412,7 +407,7 @@ namespace CLIP.ViewModel
                 {
                     // Checked after each item, so the current item always finishes. Both operands
                     // are plain bools, so the non-short-circuit | has no side effects.
-                    if (token.IsCancellationRequested | flag)
+                    if (token.IsCancellationRequested | canceled)
                         break;
                 }
                 catch (Exception e)
@@ -502,7 +497,6 @@ namespace CLIP.ViewModel
             // view 2 gives "a_0_2". Samples that differ only in extension map to the same file.
             switch (extension.ToLower())
             {
-                // Extension and MaskExtension are both "vmf", so mask files take this case.
                 case MaskExtension:
                     return
                         $"{_rootPath}\\{MaskFolderName}\\{Path.GetFileNameWithoutExtension(viewKey.SampleName)}_{viewKey.FrameIndex}_{viewKey.Index}.{extension}";
@@ -569,7 +563,7 @@ namespace CLIP.ViewModel
                     LabelingInfo = ByteString.CopyFrom(maskFormat.ToBytes())
                 };
 
-                var path = GetTargetPath(viewKey, Extension);
+                var path = GetTargetPath(viewKey, MaskExtension);
                 CLIPLib.CLIPLib.EncryptFile(clipFormat, path);
             }
         }

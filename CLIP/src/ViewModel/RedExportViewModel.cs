@@ -83,13 +83,13 @@ namespace CLIP.ViewModel
             // false means labeled with none. These become "bad", "good" or null.
             bool? isBad = null;
             var maskBufferDictionary = new Dictionary<string, byte[]>();
-            IReadOnlyCollection<IRegion> labeledViews = null;
+            IReadOnlyCollection<IRegion> labeledRegions = null;
 
             if (view.IsLabeled)
             {
                 // A labeled view is used as an IRedLabeledView.
-                labeledViews = (view as IRedLabeledView).LabeledRegions;
-                isBad = labeledViews.Count > 0;
+                labeledRegions = (view as IRedLabeledView).LabeledRegions;
+                isBad = labeledRegions.Count > 0;
             }
 
             using (var image = _database.GetViewImage(viewKey))
@@ -111,7 +111,7 @@ namespace CLIP.ViewModel
 
                 // The label carries the image size, the regions, the per-class masks and the
                 // good/bad state.
-                var labelFormat = new RedLabelFormat(viewKey, width, height, labeledViews,
+                var labelFormat = new RedLabelFormat(viewKey, width, height, labeledRegions,
                     maskBufferDictionary, isBad == true ? "bad" : (isBad == false ? "good" : null), view.Pose,
                     view.RefPose);
                 // Wraps the payload as type RedLabel, format version 1.

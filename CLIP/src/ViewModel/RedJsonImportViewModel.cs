@@ -23,7 +23,7 @@ namespace CLIP.ViewModel
     /// </summary>
     public class RedJsonImportViewModel : RedImportViewModel, IMultiClassDefectSetViewModel
     {
-        public RedJsonImportViewModel(string fileFilter, Boolean isInternalMode) : base(fileFilter, isInternalMode)
+        public RedJsonImportViewModel(string fileFilter, Boolean isPreviewMode) : base(fileFilter, isPreviewMode)
         {
             DefectPixelTable = new List<DefectPixelItem>
             {
@@ -128,7 +128,7 @@ namespace CLIP.ViewModel
 
         public IRedTool Tool => _tool as IRedTool;
 
-        public IRedDatabase Database => _database as IRedDatabase;
+        public new IRedDatabase Database => _database as IRedDatabase;
 
         /// <summary>
         /// Each distinct error message is shown only once per batch. Choosing Cancel in that dialog
@@ -207,9 +207,9 @@ namespace CLIP.ViewModel
             // bad.
             if (regionImages == null)
             {
-                foreach (Model.Label lb in labels)
+                foreach (Model.Label label in labels)
                 {
-                    if (lb.Class > 0)
+                    if (label.Class > 0)
                     {
                         labelsAfterApply = "bad";
                         break;
@@ -265,9 +265,9 @@ namespace CLIP.ViewModel
         /// </summary>
         protected override bool CheckConflict(String originLabel, String importedLabel)
         {
-            string[] array = originLabel?.Split(',');
-            string[] array2 = importedLabel?.Split(',');
-            return array2.Except(array).Any() || array.Except(array2).Any();
+            string[] originLabels = originLabel?.Split(',');
+            string[] importedLabels = importedLabel?.Split(',');
+            return importedLabels.Except(originLabels).Any() || originLabels.Except(importedLabels).Any();
         }
 
         /// <summary>

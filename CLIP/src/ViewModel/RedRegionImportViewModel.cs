@@ -121,8 +121,8 @@ namespace CLIP.ViewModel
                 if (imageKey != null)
                 {
                     using var image = Database.GetViewImage(imageKey);
-                    var (height, width) = (image.Width, image.Height);
-                    var (importedHeight, importedWidth) = PngHelper.GetImageSize(item);
+                    var (width, height) = (image.Width, image.Height);
+                    var (importedWidth, importedHeight) = PngHelper.GetImageSize(item);
                     if (height != importedHeight || width != importedWidth)
                     {
                         return false;
@@ -463,8 +463,8 @@ namespace CLIP.ViewModel
         /// </summary>
         protected override bool CheckValidAndApplyToDatabase(string filePath)
         {
-            var (height, width) = PngHelper.GetImageSize(filePath);
-            if (height > MaxImageSize || width > MaxImageSize)
+            var (width, height) = PngHelper.GetImageSize(filePath);
+            if (width > MaxImageSize || height > MaxImageSize)
             {
                 if (PromptUserIfShouldContinue(Path.GetFileName(filePath), CLIP.Properties.Resources.Caption_Import_Labels) == false)
                 {
