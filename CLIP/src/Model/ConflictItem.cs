@@ -88,10 +88,10 @@ namespace CLIP.Model
             }
         }
 
-        public ConflictItem(ViewKey viewKey, string regionImagePath, string originalLabel, string importedLabel)
+        public ConflictItem(ViewKey viewKey, string filePath, string originalLabel, string importedLabel)
         {
             ViewKey = viewKey;
-            FilePath = regionImagePath;
+            FilePath = filePath;
             OriginalLabel = originalLabel;
             ImportedLabel = importedLabel;
             IsOriginSelected = false;
@@ -102,10 +102,10 @@ namespace CLIP.Model
         /// A SortedViewKey is stored in the ViewKey property, so both constructors leave the same
         /// state.
         /// </summary>
-        public ConflictItem(SortedViewKey viewKey, string regionImagePath, string originalLabel, string importedLabel)
+        public ConflictItem(SortedViewKey viewKey, string filePath, string originalLabel, string importedLabel)
         {
             ViewKey = viewKey;
-            FilePath = regionImagePath;
+            FilePath = filePath;
             OriginalLabel = originalLabel;
             ImportedLabel = importedLabel;
             IsOriginSelected = false;
@@ -139,14 +139,14 @@ namespace CLIP.Model
             }
         }
 
-        public RedConflictItem(SortedViewKey viewKey, string regionImagePath, string originalLabel, string importedLabel) : base(viewKey, regionImagePath, originalLabel, importedLabel)
+        public RedConflictItem(SortedViewKey viewKey, string filePath, string originalLabel, string importedLabel) : base(viewKey, filePath, originalLabel, importedLabel)
         {
             // Null or empty gives None and "good" gives Good. Anything else, including a class
             // list such as "a,b", gives Bad.
             ImportedLabelType = string.IsNullOrEmpty(importedLabel) ? LabelType.None : importedLabel == "good" ? LabelType.Good : LabelType.Bad;
         }
         
-        public RedConflictItem(ViewKey viewKey, string regionImagePath, string originalLabel, string importedLabel) : base(viewKey, regionImagePath, originalLabel, importedLabel)
+        public RedConflictItem(ViewKey viewKey, string filePath, string originalLabel, string importedLabel) : base(viewKey, filePath, originalLabel, importedLabel)
         {
             ImportedLabelType = string.IsNullOrEmpty(importedLabel) ? LabelType.None : importedLabel == "good" ? LabelType.Good : LabelType.Bad;
         }

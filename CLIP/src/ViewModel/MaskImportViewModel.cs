@@ -99,9 +99,9 @@ namespace CLIP.ViewModel
         /// </summary>
         protected override bool IsSizeMatched()
         {
-            foreach (var imagePath in SelectedFiles)
+            foreach (var filePath in SelectedFiles)
             {
-                using (var stream = CLIPLib.CLIPLib.DecryptFile(imagePath))
+                using (var stream = CLIPLib.CLIPLib.DecryptFile(filePath))
                 {
                     // The decrypted stream holds a protobuf message whose labeling info is parsed
                     // again as a mask format to read the sample name, frame, view and size.
